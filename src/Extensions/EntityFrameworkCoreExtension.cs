@@ -73,7 +73,7 @@ namespace PrileVan.EntityFrameworkCore.Extensions
         /// <param name="value"></param>
         /// <param name="facade"></param>
         /// <returns></returns>
-        public static IDataParameter GetParameter(PropertyInfo property, object value, DatabaseFacade facade)
+        public static IDataParameter GetParameter(this PropertyInfo property, object value, DatabaseFacade facade)
         {
             // On MySQL the type comes from the declared property type, with Nullable unwrapped, so
             // null values still get a type; unlisted types leave the provider to infer it.

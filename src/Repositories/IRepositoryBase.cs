@@ -44,6 +44,11 @@ public interface IRepositoryBase
     public T ExecuteSqlScalar<T>(string sql, object? parameters = null);
 
     /// <summary>
+    /// Runs a non-query and returns the affected row count.
+    /// </summary>
+    public int SqlExecute(string sql, params object[] parameters);
+
+    /// <summary>
     /// sql查询（字段名大小写不区分,返回结果集合）
     /// </summary>
     /// <param name="sql"></param>

@@ -6,6 +6,7 @@ using PrileVan.EntityFrameworkCore.Extensions;
 using PrileVan.EntityFrameworkCore.UnitOfWorks;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data;
 using System.Reflection;

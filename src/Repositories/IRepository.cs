@@ -1,0 +1,20 @@
+using PrileVan.Core.Entity;
+
+namespace PrileVan.EntityFrameworkCore.Repositories
+{
+    /// <summary>
+    /// 主数据库的仓储
+    /// </summary>
+    public interface IRepository : IRepositoryBase
+    {
+    }
+
+    /// <summary>
+    /// 主数据库的实体仓储
+    /// </summary>
+    /// <typeparam name="T">实体类型</typeparam>
+    /// <typeparam name="PrimaryKey">主键</typeparam>
+    public interface IRepository<T, PrimaryKey> : IRepositoryBase<T, PrimaryKey> where T : IEntity<PrimaryKey>
+    {
+    }
+}
