@@ -32,8 +32,6 @@ namespace PrileVan.EntityFrameworkCore.Extensions
             // path instead.
             if (parameters[0] is Dictionary<string, object> obj && typeof(Dictionary<string, object>) == obj.GetType())
             {
-                // Dictionary values always become SqlParameter objects, even when the facade is
-                // MySQL.
                 command.Parameters.AddRange(GetParameters(parameters[0] as Dictionary<string, object>, facade).ToArray());
             }
             else
@@ -61,7 +59,7 @@ namespace PrileVan.EntityFrameworkCore.Extensions
             List<IDataParameter> listParam = new List<IDataParameter>();
             foreach (var item in dicParam)
             {
-                listParam.Add(CreateParameter(item.Key, item.Value));
+                listParam.Add(facade.IsMySql() ? new MySqlParameter("@" + item.Key, item.Value) : CreateParameter(item.Key, item.Value));
             }
             return listParam;
         }

@@ -1,4 +1,5 @@
 using System.Data;
+using PrileVan.Core.Domain;
 using PrileVan.EntityFrameworkCore.Repositories;
 
 namespace PrileVan.EntityFrameworkCore.Tests;
@@ -43,5 +44,33 @@ public class SqlTests : DatabaseTest
         Assert.Equal(0, repository.ExecuteSqlScalar<int>("SELECT Pages FROM Book WHERE Title = @title", new { title = "none" }));
         Assert.Equal(2, repository.SqlExecute("DELETE FROM Book WHERE Pages > @pages", new { pages = 3 }));
         Assert.Equal("A2,B,C", Fixture.Titles());
+    }
+
+    [Fact]
+    public void SqlQuery_TakesDictionaryParameters()
+    {
+        using var scope = Scope();
+        var table = Get<IRepository>(scope).SqlQuery("SELECT Title FROM Book WHERE Title = @t", new Dictionary<string, object> { { "t", "C" } });
+        Assert.Equal("C", table.Rows.Cast<DataRow>().Single()["Title"]);
+    }
+
+    [Fact]
+    public void GetPaging_ReturnsOnePageTheTotalAndTheSummary()
+    {
+        using var scope = Scope();
+        var repository = Get<IRepository>(scope);
+        var input = new PagingInput { Tables = "Book", PagingFields = "Id, Title", IsPaging = true, PageIndex = 1, PageSize = 2, SummaryFields = "SUM(Pages) AS Pages" };
+        input.AddWhere("Pages > @min", new() { { "min", 1 } });
+        input.AddWhere("Pages < @max", new() { { "max", 5 } }, EnumPagingInputWhereType.SummaryWhere);
+
+        var result = repository.GetPaging(input);
+        Assert.True(result.Success);
+        Assert.Equal(new[] { "D", "E" }, result.Data!.pageData!.AsEnumerable().Select(r => (string)r["Title"]));
+        Assert.Equal(4, result.Data.totalRow);
+        Assert.Equal(10, Convert.ToInt32(result.Data.totalData!.Rows[0]["Pages"]));
+
+        input.CountTables = "Book";
+        input.AddWhere("Pages > @countMin", new() { { "countMin", 3 } }, EnumPagingInputWhereType.CountWhere);
+        Assert.Equal(2, repository.GetPaging(input).Data!.totalRow);
     }
 }
