@@ -147,7 +147,7 @@ namespace PrileVan.EntityFrameworkCore.Extensions
                     ps.DbType = DbType.Guid;
                     break;
                 case "System.Boolean":
-                    ps.DbType = DbType.Byte;
+                    ps.DbType = DbType.Boolean;
                     break;
             }
 

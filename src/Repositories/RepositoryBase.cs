@@ -149,6 +149,7 @@ namespace PrileVan.EntityFrameworkCore.Repositories
                 if (UnitOfWork.EfCoreDbContext.Database.IsSqlServer())
                 {
                     UnitOfWork.EfCoreDbContext.Database.RollbackTransaction();
+                    UnitOfWork.IsTran = false;
                 }
                 throw;
             }
@@ -172,6 +173,7 @@ namespace PrileVan.EntityFrameworkCore.Repositories
                 if (UnitOfWork.EfCoreDbContext.Database.IsSqlServer())
                 {
                     await UnitOfWork.EfCoreDbContext.Database.RollbackTransactionAsync();
+                    UnitOfWork.IsTran = false;
                 }
                 throw;
             }
@@ -227,7 +229,7 @@ namespace PrileVan.EntityFrameworkCore.Repositories
             }
             else
             {
-                return (T?)Convert.ChangeType(val, typeof(T));
+                return (T?)Convert.ChangeType(val, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
             }
         }
 
@@ -284,6 +286,7 @@ namespace PrileVan.EntityFrameworkCore.Repositories
                 }
                 dataTable.Rows.Add(row);
             }
+            DbContext.Database.OpenConnection();
             var connection = (SqlConnection)DbContext.Database.GetDbConnection();
 
             using (var bulkCopy = DbContext.Database.CurrentTransaction is null ? new SqlBulkCopy(connection) : new SqlBulkCopy(connection, SqlBulkCopyOptions.Default, (SqlTransaction)DbContext.Database.CurrentTransaction.GetDbTransaction()))
@@ -299,6 +302,7 @@ namespace PrileVan.EntityFrameworkCore.Repositories
                 }
                 bulkCopy.WriteToServer(dataTable);
             }
+            DbContext.Database.CloseConnection();
         }
 
         /// <summary>

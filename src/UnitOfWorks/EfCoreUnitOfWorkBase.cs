@@ -41,9 +41,10 @@ namespace PrileVan.EntityFrameworkCore.UnitOfWorks
         public int Commit()
         {
             var count = EfCoreDbContext.SaveChanges();
-            if (IsTran)
+            if (IsTran && EfCoreDbContext.Database.CurrentTransaction != null)
             {
                 EfCoreDbContext.Database.CommitTransaction();
+                IsTran = false;
             }
             return count;
         }
@@ -55,10 +56,11 @@ namespace PrileVan.EntityFrameworkCore.UnitOfWorks
         public async Task<int> CommitAsync()
         {
             int count = await EfCoreDbContext.SaveChangesAsync();
-            if (IsTran)
+            if (IsTran && EfCoreDbContext.Database.CurrentTransaction != null)
             {
                 
                 EfCoreDbContext.Database.CommitTransaction();
+                IsTran = false;
             }
             return count;
         }
@@ -72,6 +74,7 @@ namespace PrileVan.EntityFrameworkCore.UnitOfWorks
             if (IsTran == true && EfCoreDbContext != null && EfCoreDbContext.Database!=null && EfCoreDbContext.Database.CurrentTransaction != null&& EfCoreDbContext.Database.IsSqlServer())
             {
                 EfCoreDbContext.Database.RollbackTransaction();
+                IsTran = false;
             }
         }
 
@@ -83,6 +86,7 @@ namespace PrileVan.EntityFrameworkCore.UnitOfWorks
             if (IsTran == true && EfCoreDbContext != null && EfCoreDbContext.Database != null && EfCoreDbContext.Database.CurrentTransaction != null && EfCoreDbContext.Database.IsSqlServer())
             {
                 EfCoreDbContext.Database.RollbackTransaction();
+                IsTran = false;
             }
         }
 

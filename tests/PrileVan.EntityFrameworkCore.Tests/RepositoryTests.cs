@@ -188,8 +188,17 @@ public class RepositoryTests : DatabaseTest
             var books = Books(scope);
             unitOfWork.RunInTransaction(() => books.Insert(new Book { Title = "C" }, autoCommit: false));
             Assert.Equal(1, await unitOfWork.RunInTransactionAsync(() => books.InsertAsync(new Book { Title = "D" }, autoCommit: false)));
+            Assert.True(books.Insert(new Book { Title = "E" }, autoCommit: false));
+            Assert.Equal(0, unitOfWork.Commit());
         }
-        Assert.Equal("A,B,C,D", Fixture.Titles());
+        using (var scope = Scope())
+        {
+            var unitOfWork = Get<IEfCoreUnitOfWork>(scope);
+            unitOfWork.IsTran = true;
+            Assert.True(Books(scope).Insert(new Book { Title = "F" }, autoCommit: false));
+            Assert.Equal(1, await unitOfWork.CommitAsync());
+        }
+        Assert.Equal("A,B,C,D,E,F", Fixture.Titles());
     }
 
     [Fact]

@@ -40,6 +40,7 @@ public class SqlTests : DatabaseTest
         Assert.Equal(1, repository.ExecuteSqlRaw("UPDATE Book SET Note = @note WHERE Title = @title", new { note = "n", title = "A" }));
         Assert.Equal(1, repository.ExecuteSqlRaw("UPDATE Book SET Note = @note, Title = @newTitle WHERE Title = @title", new { note = (string?)null, newTitle = "A2", title = "A" }));
         Assert.Equal(5, repository.ExecuteSqlScalar<int>("SELECT COUNT(*) FROM Book WHERE Note IS NULL"));
+        Assert.Equal(5, repository.ExecuteSqlScalar<int?>("SELECT COUNT(*) FROM Book WHERE Note IS NULL"));
         Assert.Null(repository.ExecuteSqlScalar<string>("SELECT Note FROM Book WHERE Title = @title", new { title = "A2" }));
         Assert.Equal(0, repository.ExecuteSqlScalar<int>("SELECT Pages FROM Book WHERE Title = @title", new { title = "none" }));
         Assert.Equal(2, repository.SqlExecute("DELETE FROM Book WHERE Pages > @pages", new { pages = 3 }));
