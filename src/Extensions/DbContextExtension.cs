@@ -15,13 +15,11 @@ namespace PrileVan.EntityFrameworkCore.Extensions
         /// </summary>
         public static void CreateModel(this DbContext context, ModelBuilder modelBuilder)
         {
-            //所有符合 typeof(IEntity) 或 typeof(IEntity<>) 的実装クラス
+            //所有符合 typeof(IEntity) 或 typeof(IEntity<>) 的实现类
             var mappingTypes = AssemblyHelper.GetImplInterfaceTypes("PrileVan.", typeof(IEntity)).Concat(AssemblyHelper.GetImplInterfaceTypes("PrileVan.", typeof(IEntity<>)));
             //排除 typeof(EntityBase) 或 typeof(EntityBase<>)
-            var noMappingColumnEntityTypes = typeof(EntityBase);
-            var noMappingColumnEntityWithKeyTypes = typeof(EntityBase<>);
             // The shared base types and anything marked NotMapped are left out of the model.
-            mappingTypes = mappingTypes.Where(t => t != noMappingColumnEntityTypes && t != noMappingColumnEntityWithKeyTypes)
+            mappingTypes = mappingTypes.Where(t => t != typeof(EntityBase) && t != typeof(EntityBase<>))
                 .Where(t => t.GetCustomAttribute<NotMappedAttribute>() == null)
                 .ToList();
 

@@ -32,7 +32,7 @@ namespace PrileVan.EntityFrameworkCore.Extensions
             // path instead.
             if (parameters[0] is Dictionary<string, object> obj && typeof(Dictionary<string, object>) == obj.GetType())
             {
-                command.Parameters.AddRange(GetParameters(parameters[0] as Dictionary<string, object>, facade).ToArray());
+                command.Parameters.AddRange(GetParameters(obj, facade).ToArray());
             }
             else
             {

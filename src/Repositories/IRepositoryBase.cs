@@ -119,7 +119,7 @@ public interface IRepositoryBase<T, in PrimaryKey> : IRepositoryBase where T : I
     /// </summary>
     IQueryable<T> Entities { get; }
 
-    #region add
+    #region tracking
 
     /// <summary>
     /// Queries from this do not track results, so changes to returned entities are not saved unless

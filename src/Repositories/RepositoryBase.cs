@@ -52,7 +52,7 @@ namespace PrileVan.EntityFrameworkCore.Repositories
         /// <returns></returns>
         public System.Data.DataTable SqlQuery(string sql, params object[] parameters)
         {
-            return DbContext.Database.SqlQuery(sql, parameters); ;
+            return DbContext.Database.SqlQuery(sql, parameters);
         }
 
         /// <summary>
@@ -93,14 +93,14 @@ namespace PrileVan.EntityFrameworkCore.Repositories
                         }
                         else if (property.PropertyType != val.GetType())
                         {
-                            var underlyingtType = Nullable.GetUnderlyingType(property.PropertyType);
-                            if (underlyingtType == null)
+                            var underlyingType = Nullable.GetUnderlyingType(property.PropertyType);
+                            if (underlyingType == null)
                             {
                                 args.Add(Convert.ChangeType(val, property.PropertyType));
                             }
                             else
                             {
-                                args.Add(Convert.ChangeType(val, underlyingtType));
+                                args.Add(Convert.ChangeType(val, underlyingType));
                             }
                         }
                         else
